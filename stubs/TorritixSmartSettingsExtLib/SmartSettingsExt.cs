@@ -45,11 +45,8 @@ namespace TorritixSmartSettingsExtLib
 
         internal static void Write(XElement element, string attribute, bool value)
         {
-            lock (element.Document)
-            {
-                element.SetAttributeValue(attribute, value);
-                element.Document.Save(DataFile);
-            }
+            element.SetAttributeValue(attribute, value);
+            element.Document.Save(DataFile);
         }
     }
 
