@@ -188,7 +188,8 @@ namespace Torritix.FeatureEnhancementPack.SmartSettings.ViewModels
 
         /// <summary>
         /// The save worker is deferred through a timer, like the load worker. Pressing save again
-        /// while that worker runs only beeps, because the worker sets IsWorking.
+        /// before or while that worker runs only beeps, because IsWorking is set before the timer
+        /// starts.
         /// </summary>
         protected override void OnSave()
         {
@@ -200,6 +201,7 @@ namespace Torritix.FeatureEnhancementPack.SmartSettings.ViewModels
             {
                 if (_modeInfo.SettingsCount == 0) return;
 
+                App.Instance.IsWorking = true;
                 var timer = new DispatcherTimer();
                 timer.Interval = TimeSpan.FromMilliseconds(128);
                 timer.Tick += (se, ev) =>
@@ -266,18 +268,25 @@ namespace Torritix.FeatureEnhancementPack.SmartSettings.ViewModels
             }
 
             // Entries missing from the list, such as those that were not available, are still
-            // saved with their unchanged desired value.
+            // saved with their unchanged desired value. A failing entry is recorded like a failed
+            // switch, and the others are still saved.
             foreach (var entry in _modeInfo.Settings)
             {   SettingInfo setting = (SettingInfo)entry;
                 var item = Settings.FirstOrDefault(_ => _.SettingType == setting.SettingType);
-                if (item != null)
+                try
                 {
-                    setting.DesiredValue = item.IsChecked;
-                }
+                    if (item != null)
+                    {
+                        setting.DesiredValue = item.IsChecked;
+                    }
 
-                // An exception from Save is not caught here. It would end the thread before
-                // IsWorking is reset.
-                setting.Save();
+                    setting.Save();
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                    msg = "localSmartSettingError";
+                }
             }
 
             IsSaveEnabled = false;
