@@ -91,8 +91,8 @@ namespace Torritix.FeatureEnhancementPack.SmartSettings.ViewModels
 
                 if (_modeInfo.SettingsCount > 0)
                 {
-                    foreach (var entry in _modeInfo.Settings)
-                    {   SettingInfo setting = (SettingInfo)entry;
+                    foreach (SettingInfo setting in _modeInfo.Settings)
+                    {
 
                         if (setting.IsAvailable)
                         {
@@ -169,8 +169,8 @@ namespace Torritix.FeatureEnhancementPack.SmartSettings.ViewModels
                 // An empty mode has nothing to restore or save.
                 if (_modeInfo.SettingsCount == 0) return;
 
-                foreach (var entry in _modeInfo.Settings)
-                {   SettingInfo setting = (SettingInfo)entry;
+                foreach (SettingInfo setting in _modeInfo.Settings)
+                {
                     ModeSetting item = Settings.FirstOrDefault(_ => _.SettingType == setting.SettingType);
                     if (item != null)
                     {
@@ -270,8 +270,8 @@ namespace Torritix.FeatureEnhancementPack.SmartSettings.ViewModels
             // Entries missing from the list, such as those that were not available, are still
             // saved with their unchanged desired value. A failing entry is recorded like a failed
             // switch, and the others are still saved.
-            foreach (var entry in _modeInfo.Settings)
-            {   SettingInfo setting = (SettingInfo)entry;
+            foreach (SettingInfo setting in _modeInfo.Settings)
+            {
                 var item = Settings.FirstOrDefault(_ => _.SettingType == setting.SettingType);
                 try
                 {
